@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public static class SystemGame
+{
+	//---------------------------------------------------------------
+	public static Camera	GetCamera()
+	{
+		return Camera.main;
+	}
+}
