@@ -497,7 +497,7 @@ public class Mech : MonoBehaviour
 			// becomes 112.5, pulling the jet toward vertical. Sign is reapplied because Pow of a
 			// negative base with a fractional power gives NaN.
 			angle2 			= (angle2 - 90f) / 90f;
-			angle2 			= Mathf.Sign(angle2) * Mathf.Pow(angle2, m_thrusterAngleShapePower);
+			angle2 			= Mathf.Sign(angle2) * Mathf.Pow(Mathf.Abs(angle2), m_thrusterAngleShapePower);
 			angle2 			= angle2 * 90f + 90f;
 		}
 
@@ -636,8 +636,8 @@ public class Mech : MonoBehaviour
 
 			visual.position 		= wheelObject.position + down * dist;
 
-			// rpm*dt/6 equals rpm/60*360*dt, which is degrees turned this step.
-			visual.RotateAround(Vector3.back, wheel.rpm * Time.fixedDeltaTime / 6.0f);
+			// rpm*6*dt equals rpm/60*360*dt, which is degrees turned this step.
+			visual.RotateAround(Vector3.back, wheel.rpm * 6.0f * Time.fixedDeltaTime);
 		}
 
 		// Move Body Height
@@ -671,7 +671,7 @@ public class Mech : MonoBehaviour
 		{
 			// Index 0 is treated as the left wheel and index 1 as the right. Both lists need at
 			// least two entries when the feet are set.
-			m_legFootLeft.transform.RotateAround(Vector3.back, m_wheels[0].rpm * Time.fixedDeltaTime / 6.0f);
+			m_legFootLeft.transform.RotateAround(Vector3.back, m_wheels[0].rpm * 6.0f * Time.fixedDeltaTime);
 
 			Vector3 pinBackOffset = new Vector3(0.0f, 0.0f, 0.0f);
 			m_legFootLeft.transform.position = new Vector3(m_wheelVisuals[0].position.x, m_wheelVisuals[0].position.y, m_legFootLeft.transform.position.z) + pinBackOffset;
@@ -679,7 +679,7 @@ public class Mech : MonoBehaviour
 
 		if(m_legFootRight)
 		{
-			m_legFootRight.transform.RotateAround(Vector3.back, m_wheels[1].rpm * Time.fixedDeltaTime / 6.0f);
+			m_legFootRight.transform.RotateAround(Vector3.back, m_wheels[1].rpm * 6.0f * Time.fixedDeltaTime);
 
 			Vector3 pinBackOffset = new Vector3(0.0f, 0.0f, 0.0f);
 			m_legFootRight.transform.position = new Vector3(m_wheelVisuals[1].position.x, m_wheelVisuals[1].position.y, m_legFootRight.transform.position.z) + pinBackOffset;

@@ -32,11 +32,11 @@ public class Parallax : MonoBehaviour
 	{
 		// Movement made elsewhere since the last frame is folded into the offset so it is not
 		// undone.
-		m_offsetPos = m_offsetPos + (m_cachedPos - (Vector2)m_transform.position);
+		m_offsetPos = m_offsetPos + ((Vector2)m_transform.position - m_cachedPos);
 
 		// A multiplier of 0 keeps the layer fixed. A multiplier of 1 makes it track the camera
 		// exactly.
-		m_cachedPos = m_offsetPos + (((Vector2)SystemGame.GetCamera().transform.position - m_originalCameraPos - m_offsetPos) * m_parralaxMultiplier); 
+		m_cachedPos = m_offsetPos + (((Vector2)SystemGame.GetCamera().transform.position - m_originalCameraPos) * m_parralaxMultiplier); 
 
 		m_transform.position = m_cachedPos.WithZ(m_transform.position.z);
 	}
