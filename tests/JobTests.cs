@@ -1,0 +1,316 @@
+using UnityEngine;
+
+using ex2D;
+
+using System;
+using System.IO;
+
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One test a job of the scripts, run in the example's scene and frame loop.
+/// </summary>
+public class JobTests
+{
+	private Mech		m_mech;
+
+	//---------------------------------------------------------------
+	public JobTests()
+	{
+		m_mech = Program.BuildScene();
+		Program.StartScene();
+	}
+
+	//---------------------------------------------------------------
+	static void Run(int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			Program.Frame();
+		}
+	}
+
+	//---------------------------------------------------------------
+	static void Toggle(Control.eType type)
+	{
+		GameObject.Find(type.ToString()).GetComponent<Control>().ToggleSwitch();
+	}
+
+	//---------------------------------------------------------------
+	static Transform Find(string name)
+	{
+		return GameObject.Find(name).transform;
+	}
+
+	//---------------------------------------------------------------
+	static string Said(Action action)
+	{
+		StringWriter output	= new StringWriter();
+		TextWriter console	= Console.Out;
+		Console.SetOut(output);
+		action();
+		Console.SetOut(console);
+		return output.ToString();
+	}
+
+	//---------------------------------------------------------------
+	static bool Playing(string cue)
+	{
+		return Array.Exists(GameObject.FindObjectsOfType<AudioSource>(), source => source.gameObject.name == cue && source.isPlaying);
+	}
+
+	//---------------------------------------------------------------
+	// The mech's velocity after the first step of thrust, in a new scene.
+	static Vector3 FirstPush(float groundY, float thrusterAngle, float shapePower)
+	{
+		Mech mech							= Program.BuildScene();
+		Program.StartScene();
+		Find("Ground").position				= new Vector3(0f, groundY, 0f);
+		mech.m_thrusterObject.eulerAngles	= new Vector3(0f, 0f, thrusterAngle);
+		mech.m_thrusterAngleShapePower		= shapePower;
+		Toggle(Control.eType.ThrusterOn);
+		Run(1);
+		return mech.GetComponent<Rigidbody>().velocity;
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void MovingPlatformGoesAlongXAndTurns()
+	{
+		Rigidbody platform	= GameObject.Find("Platform").rigidbody;
+		platform.velocity	= new Vector3(0f, 1f, 0f);
+
+		Run(1);
+		Assert.Equal(new Vector3(2f, 1f, 0f), platform.velocity);
+		Run(51);
+		Assert.Equal(new Vector3(-2f, 1f, 0f), platform.velocity);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void ParallaxFollowsCameraTravelAndKeepsOutsideMoves()
+	{
+		Transform layer = Find("Parallax");
+
+		Run(2);
+		Assert.Equal(10f, layer.position.x, 3);
+		Assert.Equal(2f, layer.position.y, 3);
+
+		m_mech.transform.position = new Vector3(4f, 1.5f, 0f);
+		Run(1);
+		Assert.Equal(12f, layer.position.x, 3);
+
+		layer.position = new Vector3(13f, 2f, 0f);
+		Run(1);
+		Assert.Equal(13f, layer.position.x, 3);
+		m_mech.transform.position = new Vector3(6f, 1.5f, 0f);
+		Run(1);
+		Assert.Equal(14f, layer.position.x, 3);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void WheelsDriveFromTheTorqueCurveAndBrake()
+	{
+		WheelCollider wheel	= m_mech.m_wheels[1];
+		float surfaceSpeed	= wheel.rpm / 60f * 2f * Mathf.PI * wheel.radius;
+
+		Toggle(Control.eType.WheelsRight);
+		Run(1);
+		Assert.Equal(m_mech.m_wheelTorqueCurve.Evaluate(surfaceSpeed), wheel.motorTorque);
+		Assert.True(wheel.motorTorque > 0f);
+
+		Toggle(Control.eType.WheelsLeft);
+		Run(1);
+		Assert.Equal(0f, wheel.motorTorque);
+		Assert.Equal(500f, wheel.brakeTorque);
+
+		Toggle(Control.eType.WheelsRight);
+		Run(1);
+		Assert.Equal(-m_mech.m_wheelTorqueCurve.Evaluate(-surfaceSpeed), wheel.motorTorque);
+
+		Toggle(Control.eType.WheelsLeft);
+		Toggle(Control.eType.ThrusterOn);
+		Run(25);
+		Assert.Equal(0.3f, wheel.brakeTorque);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void BodyHeightMovesTheWheelsAndStopsAtTheLimits()
+	{
+		Transform wheels = Find("Wheels");
+
+		Run(1);
+		Assert.Equal(-0.6f, wheels.localPosition.y, 3);
+
+		Toggle(Control.eType.BodyUp);
+		Run(10);
+		Assert.Equal(-0.7f, wheels.localPosition.y, 3);
+		Run(100);
+		Assert.Equal(-1.5f, wheels.localPosition.y, 3);
+		Assert.False(GameObject.Find("BodyUp").GetComponent<Control>().GetOn());
+
+		Toggle(Control.eType.BodyDown);
+		Run(110);
+		Assert.Equal(-0.5f, wheels.localPosition.y, 3);
+		Assert.False(GameObject.Find("BodyDown").GetComponent<Control>().GetOn());
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void ThrusterPushesAlongTheShapedJetWithItsSounds()
+	{
+		Rigidbody body = m_mech.GetComponent<Rigidbody>();
+
+		Toggle(Control.eType.ThrusterOn);
+		Run(25);
+		Assert.True(m_mech.m_jetEffects.activeSelf);
+		Assert.True(Playing("JetStart") && Playing("JetLoop"));
+		Assert.Equal(2, GameObject.FindObjectsOfType<AudioSource>().Length);
+		Assert.True(body.velocity.y > 0f);
+		Assert.Equal(0f, body.velocity.x, 3);
+
+		Toggle(Control.eType.ThrusterOn);
+		Run(1);
+		Assert.True(Playing("JetEnd") && Playing("JetLoop"));
+		Assert.False(m_mech.m_jetEffects.activeSelf);
+		Run(10);
+		Assert.False(Playing("JetLoop"));
+
+		Toggle(Control.eType.ThrusterLeft);
+		Run(10);
+		float turnedLeft = m_mech.m_thrusterObject.eulerAngles.z;
+		Assert.True(turnedLeft > 90f);
+		Toggle(Control.eType.ThrusterLeft);
+		Toggle(Control.eType.ThrusterRight);
+		Run(10);
+		Assert.True(m_mech.m_thrusterObject.eulerAngles.z < turnedLeft);
+
+		Assert.True(FirstPush(0f, 90f, 2f).y > FirstPush(-2000f, 90f, 2f).y);
+
+		Vector3 push45	= FirstPush(0f, 45f, 3f);
+		Vector3 push135	= FirstPush(0f, 135f, 3f);
+		Assert.Equal(78.75, Math.Atan2(push45.y, push45.x) * 180.0 / Math.PI, 2);
+		Assert.Equal(101.25, Math.Atan2(push135.y, push135.x) * 180.0 / Math.PI, 2);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void MagnetPullsThrowsOnceAndTheArmTurns()
+	{
+		Rigidbody ball = GameObject.Find("Ball").rigidbody;
+
+		m_mech.OnBallGained();
+		Toggle(Control.eType.WeaponOn);
+		Run(1);
+		Assert.True(ball.velocity.x < 0f);
+		Assert.True(m_mech.GetMagnetOn());
+
+		Run(55);
+		float pulled	= ball.velocity.x;
+		string said		= Said(() => { Toggle(Control.eType.WeaponOn); Run(2); });
+		Assert.True(ball.velocity.x > pulled);
+		Assert.Equal("Commentator: CTShooting (CTFBoth)" + Environment.NewLine, said);
+		float thrown	= ball.velocity.x;
+		Run(1);
+		Assert.Equal(thrown, ball.velocity.x);
+
+		m_mech.OnBallLost();
+		m_mech.OnBallGained();
+		Toggle(Control.eType.WeaponOn);
+		Run(10);
+		Assert.Empty(Said(() => { Toggle(Control.eType.WeaponOn); Run(2); }));
+
+		Transform arm = m_mech.m_armObject;
+		Toggle(Control.eType.WeaponLeft);
+		Run(10);
+		float turnedLeft = arm.eulerAngles.z;
+		Assert.True(turnedLeft > 0f && turnedLeft < 90f);
+		Assert.True(arm.localPosition.y > 0f);
+		Toggle(Control.eType.WeaponLeft);
+		Toggle(Control.eType.WeaponRight);
+		Run(20);
+		Assert.True(arm.eulerAngles.z < turnedLeft);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void HibernationSwitchesOffAndLowersTheBody()
+	{
+		Transform wheels = Find("Wheels");
+
+		Toggle(Control.eType.WheelsLeft);
+		Toggle(Control.eType.ThrusterLeft);
+		Run(120);
+		Assert.Equal(2, Array.FindAll(m_mech.gameObject.GetComponentsInChildren<Control>(), cont => cont.GetOn()).Length);
+		Assert.Equal(-0.6f, wheels.localPosition.y, 3);
+
+		Find("Dave").GetComponent<PlayerDave>().SetInMech(null);
+		Run(120);
+		Assert.DoesNotContain(m_mech.gameObject.GetComponentsInChildren<Control>(), cont => cont.GetOn());
+		Assert.Equal(-0.5f, wheels.localPosition.y, 3);
+
+		m_mech = Program.BuildScene();
+		Program.StartScene();
+		m_mech.transform.eulerAngles = new Vector3(0f, 0f, 280f);
+		Run(120);
+		Assert.Equal(-0.5f, Find("Wheels").localPosition.y, 3);
+
+		Assert.True(Utils.IsWithinAngle(75f, 75f, -75f) && Utils.IsWithinAngle(285f, 75f, -75f));
+		Assert.False(Utils.IsWithinAngle(74f, 75f, -75f) || Utils.IsWithinAngle(286f, 75f, -75f) || Utils.IsWithinAngle(0f, 75f, -75f));
+		Assert.True(Utils.IsWithinAngle(435f, 75f, -75f) && Utils.IsWithinAngle(-80f, 75f, -75f));
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void VisualsFollowTheGroundTheWheelsArmAndThruster()
+	{
+		Toggle(Control.eType.WeaponLeft);
+		Run(1);
+		Transform visual = m_mech.m_wheelVisuals[0];
+		Assert.Equal(0.5f, visual.position.y, 3);
+		Assert.Equal(360f - 60f * 6f * 0.02f, visual.eulerAngles.z, 2);
+
+		Transform footLeft = Find("FootLeft"), footRight = Find("FootRight");
+		Assert.Equal((Vector2)visual.position, (Vector2)footLeft.position);
+		Assert.Equal((Vector2)m_mech.m_wheelVisuals[1].position, (Vector2)footRight.position);
+		Assert.Equal(visual.eulerAngles.z, footLeft.eulerAngles.z, 2);
+
+		m_mech.transform.position = new Vector3(3f, 1.5f, 0f);
+		Run(10);
+		Assert.Equal(m_mech.m_armObject.position, Find("MagnetHangingArm").position);
+		Assert.Equal(m_mech.m_armObject.eulerAngles.z, Find("MagnetHangingArm").eulerAngles.z, 3);
+		Assert.Equal(m_mech.m_thrusterObject.position, Find("ThrusterHangingArm").position);
+		Assert.Equal(90f, Find("ThrusterHangingArm").eulerAngles.z, 3);
+
+		Find("Ground").position = new Vector3(0f, -100f, 0f);
+		Run(1);
+		Assert.Equal(0.4f, visual.position.y, 3);
+	}
+
+	//---------------------------------------------------------------
+	[Fact]
+	public void BallTimersTeleportAndGameComplete()
+	{
+		m_mech.OnBallGained();
+		Run(25);
+		Assert.Equal(0.5f, m_mech.GetTimeSinceBallGained(), 3);
+		Assert.Equal(0f, m_mech.GetTimeSinceBallLost());
+
+		m_mech.OnBallLost();
+		Run(10);
+		Assert.Equal(0f, m_mech.GetTimeSinceBallGained());
+		Assert.Equal(0.2f, m_mech.GetTimeSinceBallLost(), 3);
+
+		Assert.Equal((Vector2)Find("Teleporter").position, m_mech.GetTeleportPos());
+
+		Toggle(Control.eType.ThrusterOn);
+		Run(1);
+		m_mech.OnGameComplete();
+		Run(11);
+		Assert.False(Playing("JetLoop"));
+	}
+}
