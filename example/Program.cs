@@ -70,7 +70,6 @@ public static class Program
 		mech.m_magnetHangingArmObject	= Make("MagnetHangingArm", body, 0.5f, 0f).AddComponent<Rigidbody>();
 		mech.m_thrusterHangingArmObject	= Make("ThrusterHangingArm", body, 0f, 0.5f).AddComponent<Rigidbody>();
 
-		mech.m_centerOfMass				= new Vector3(0f, -0.5f, 0f);
 		mech.m_wheelTorqueCurve			= Curve(0f, 100f, 10f, 0f);
 		mech.m_bodyHeightSpeed			= 0.5f;
 		mech.m_bodyHeightCurve			= Curve(0f, 0.5f, 1f, 1.5f);
@@ -101,7 +100,7 @@ public static class Program
 			Make(type.ToString(), body, 0f, 0f).AddComponent<Control>().m_type = type;
 		}
 
-		GameObject dave			= Make("Dave", null, 0f, 1.5f);
+		GameObject dave			= new GameObject("Dave");
 		dave.AddComponent<PlayerDave>().SetInMech(mech);
 		SystemPlayers.GetPlayers().Add(new PlayerData(true, dave));
 

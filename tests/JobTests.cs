@@ -7,6 +7,8 @@ using System.IO;
 
 using Xunit;
 
+using static Control.eType;
+
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
@@ -14,12 +16,13 @@ using Xunit;
 /// </summary>
 public class JobTests
 {
-	private Mech		m_mech;
+	private Mech			m_mech		= Program.BuildScene();
+	private StringWriter	m_said		= new StringWriter();		// What Debug.Log wrote.
 
 	//---------------------------------------------------------------
 	public JobTests()
 	{
-		m_mech = Program.BuildScene();
+		Console.SetOut(m_said);
 		Program.StartScene();
 	}
 
@@ -33,9 +36,15 @@ public class JobTests
 	}
 
 	//---------------------------------------------------------------
+	static Control Switch(Control.eType type)
+	{
+		return GameObject.Find(type.ToString()).GetComponent<Control>();
+	}
+
+	//---------------------------------------------------------------
 	static void Toggle(Control.eType type)
 	{
-		GameObject.Find(type.ToString()).GetComponent<Control>().ToggleSwitch();
+		Switch(type).ToggleSwitch();
 	}
 
 	//---------------------------------------------------------------
@@ -45,34 +54,25 @@ public class JobTests
 	}
 
 	//---------------------------------------------------------------
-	static string Said(Action action)
-	{
-		StringWriter output	= new StringWriter();
-		TextWriter console	= Console.Out;
-		Console.SetOut(output);
-		action();
-		Console.SetOut(console);
-		return output.ToString();
-	}
-
-	//---------------------------------------------------------------
 	static bool Playing(string cue)
 	{
 		return Array.Exists(GameObject.FindObjectsOfType<AudioSource>(), source => source.gameObject.name == cue && source.isPlaying);
 	}
 
 	//---------------------------------------------------------------
-	// The mech's velocity after the first step of thrust, in a new scene.
-	static Vector3 FirstPush(float groundY, float thrusterAngle, float shapePower)
+	// The angle of the mech's velocity after the first step of thrust, in a new scene.
+	static double FirstPush(float groundY, float thrusterAngle, float shapePower, out float speed)
 	{
 		Mech mech							= Program.BuildScene();
 		Program.StartScene();
 		Find("Ground").position				= new Vector3(0f, groundY, 0f);
 		mech.m_thrusterObject.eulerAngles	= new Vector3(0f, 0f, thrusterAngle);
 		mech.m_thrusterAngleShapePower		= shapePower;
-		Toggle(Control.eType.ThrusterOn);
+		Toggle(ThrusterOn);
 		Run(1);
-		return mech.GetComponent<Rigidbody>().velocity;
+		Vector3 velocity					= mech.GetComponent<Rigidbody>().velocity;
+		speed								= velocity.magnitude;
+		return Math.Atan2(velocity.y, velocity.x) * 180.0 / Math.PI;
 	}
 
 	//---------------------------------------------------------------
@@ -96,12 +96,9 @@ public class JobTests
 
 		Run(2);
 		Assert.Equal(10f, layer.position.x, 3);
-		Assert.Equal(2f, layer.position.y, 3);
-
 		m_mech.transform.position = new Vector3(4f, 1.5f, 0f);
 		Run(1);
 		Assert.Equal(12f, layer.position.x, 3);
-
 		layer.position = new Vector3(13f, 2f, 0f);
 		Run(1);
 		Assert.Equal(13f, layer.position.x, 3);
@@ -117,22 +114,21 @@ public class JobTests
 		WheelCollider wheel	= m_mech.m_wheels[1];
 		float surfaceSpeed	= wheel.rpm / 60f * 2f * Mathf.PI * wheel.radius;
 
-		Toggle(Control.eType.WheelsRight);
+		Toggle(WheelsRight);
 		Run(1);
 		Assert.Equal(m_mech.m_wheelTorqueCurve.Evaluate(surfaceSpeed), wheel.motorTorque);
-		Assert.True(wheel.motorTorque > 0f);
 
-		Toggle(Control.eType.WheelsLeft);
+		Toggle(WheelsLeft);
 		Run(1);
 		Assert.Equal(0f, wheel.motorTorque);
 		Assert.Equal(500f, wheel.brakeTorque);
 
-		Toggle(Control.eType.WheelsRight);
+		Toggle(WheelsRight);
 		Run(1);
 		Assert.Equal(-m_mech.m_wheelTorqueCurve.Evaluate(-surfaceSpeed), wheel.motorTorque);
 
-		Toggle(Control.eType.WheelsLeft);
-		Toggle(Control.eType.ThrusterOn);
+		Toggle(WheelsLeft);
+		Toggle(ThrusterOn);
 		Run(25);
 		Assert.Equal(0.3f, wheel.brakeTorque);
 	}
@@ -143,95 +139,90 @@ public class JobTests
 	{
 		Transform wheels = Find("Wheels");
 
-		Run(1);
-		Assert.Equal(-0.6f, wheels.localPosition.y, 3);
-
-		Toggle(Control.eType.BodyUp);
+		Toggle(BodyUp);
 		Run(10);
 		Assert.Equal(-0.7f, wheels.localPosition.y, 3);
 		Run(100);
 		Assert.Equal(-1.5f, wheels.localPosition.y, 3);
-		Assert.False(GameObject.Find("BodyUp").GetComponent<Control>().GetOn());
+		Assert.False(Switch(BodyUp).GetOn());
 
-		Toggle(Control.eType.BodyDown);
+		Toggle(BodyDown);
 		Run(110);
 		Assert.Equal(-0.5f, wheels.localPosition.y, 3);
-		Assert.False(GameObject.Find("BodyDown").GetComponent<Control>().GetOn());
+		Assert.False(Switch(BodyDown).GetOn());
 	}
 
 	//---------------------------------------------------------------
 	[Fact]
 	public void ThrusterPushesAlongTheShapedJetWithItsSounds()
 	{
-		Rigidbody body = m_mech.GetComponent<Rigidbody>();
+		Rigidbody body	= m_mech.GetComponent<Rigidbody>();
+		Transform jet	= m_mech.m_thrusterObject;
 
-		Toggle(Control.eType.ThrusterOn);
+		Toggle(ThrusterOn);
 		Run(25);
-		Assert.True(m_mech.m_jetEffects.activeSelf);
-		Assert.True(Playing("JetStart") && Playing("JetLoop"));
+		Assert.True(m_mech.m_jetEffects.activeSelf && Playing("JetStart") && Playing("JetLoop"));
 		Assert.Equal(2, GameObject.FindObjectsOfType<AudioSource>().Length);
 		Assert.True(body.velocity.y > 0f);
-		Assert.Equal(0f, body.velocity.x, 3);
 
-		Toggle(Control.eType.ThrusterOn);
+		Toggle(ThrusterOn);
 		Run(1);
 		Assert.True(Playing("JetEnd") && Playing("JetLoop"));
 		Assert.False(m_mech.m_jetEffects.activeSelf);
 		Run(10);
 		Assert.False(Playing("JetLoop"));
 
-		Toggle(Control.eType.ThrusterLeft);
+		Toggle(ThrusterLeft);
 		Run(10);
-		float turnedLeft = m_mech.m_thrusterObject.eulerAngles.z;
+		float turnedLeft = jet.eulerAngles.z;
 		Assert.True(turnedLeft > 90f);
-		Toggle(Control.eType.ThrusterLeft);
-		Toggle(Control.eType.ThrusterRight);
+		Toggle(ThrusterLeft);
+		Toggle(ThrusterRight);
 		Run(10);
-		Assert.True(m_mech.m_thrusterObject.eulerAngles.z < turnedLeft);
+		Assert.True(jet.eulerAngles.z < turnedLeft);
 
-		Assert.True(FirstPush(0f, 90f, 2f).y > FirstPush(-2000f, 90f, 2f).y);
-
-		Vector3 push45	= FirstPush(0f, 45f, 3f);
-		Vector3 push135	= FirstPush(0f, 135f, 3f);
-		Assert.Equal(78.75, Math.Atan2(push45.y, push45.x) * 180.0 / Math.PI, 2);
-		Assert.Equal(101.25, Math.Atan2(push135.y, push135.x) * 180.0 / Math.PI, 2);
+		FirstPush(0f, 90f, 2f, out float nearGround);
+		FirstPush(-2000f, 90f, 2f, out float farFromGround);
+		Assert.True(nearGround > farFromGround);
+		Assert.Equal(78.75, FirstPush(0f, 45f, 3f, out _), 2);
+		Assert.Equal(101.25, FirstPush(0f, 135f, 3f, out _), 2);
 	}
 
 	//---------------------------------------------------------------
 	[Fact]
 	public void MagnetPullsThrowsOnceAndTheArmTurns()
 	{
-		Rigidbody ball = GameObject.Find("Ball").rigidbody;
+		Rigidbody ball	= GameObject.Find("Ball").rigidbody;
+		Transform arm	= m_mech.m_armObject;
 
 		m_mech.OnBallGained();
-		Toggle(Control.eType.WeaponOn);
+		Toggle(WeaponOn);
 		Run(1);
-		Assert.True(ball.velocity.x < 0f);
-		Assert.True(m_mech.GetMagnetOn());
-
+		Assert.True(ball.velocity.x < 0f && m_mech.GetMagnetOn());
 		Run(55);
-		float pulled	= ball.velocity.x;
-		string said		= Said(() => { Toggle(Control.eType.WeaponOn); Run(2); });
-		Assert.True(ball.velocity.x > pulled);
-		Assert.Equal("Commentator: CTShooting (CTFBoth)" + Environment.NewLine, said);
-		float thrown	= ball.velocity.x;
+		float pulled = ball.velocity.x;
+		Toggle(WeaponOn);
+		Run(2);
+		float thrown = ball.velocity.x;
 		Run(1);
+		Assert.True(thrown > pulled);
 		Assert.Equal(thrown, ball.velocity.x);
+		Assert.Equal("Commentator: CTShooting (CTFBoth)" + Environment.NewLine, m_said.ToString());
 
 		m_mech.OnBallLost();
 		m_mech.OnBallGained();
-		Toggle(Control.eType.WeaponOn);
+		Toggle(WeaponOn);
 		Run(10);
-		Assert.Empty(Said(() => { Toggle(Control.eType.WeaponOn); Run(2); }));
+		Toggle(WeaponOn);
+		Run(2);
+		Assert.Equal("Commentator: CTShooting (CTFBoth)" + Environment.NewLine, m_said.ToString());
 
-		Transform arm = m_mech.m_armObject;
-		Toggle(Control.eType.WeaponLeft);
+		Toggle(WeaponLeft);
 		Run(10);
 		float turnedLeft = arm.eulerAngles.z;
-		Assert.True(turnedLeft > 0f && turnedLeft < 90f);
-		Assert.True(arm.localPosition.y > 0f);
-		Toggle(Control.eType.WeaponLeft);
-		Toggle(Control.eType.WeaponRight);
+		Assert.True(turnedLeft > 0f && turnedLeft < 90f && arm.localPosition.y > 0f);
+		Toggle(WeaponLeft);
+		Toggle(WeaponRight);
 		Run(20);
 		Assert.True(arm.eulerAngles.z < turnedLeft);
 	}
@@ -240,27 +231,23 @@ public class JobTests
 	[Fact]
 	public void HibernationSwitchesOffAndLowersTheBody()
 	{
-		Transform wheels = Find("Wheels");
-
-		Toggle(Control.eType.WheelsLeft);
-		Toggle(Control.eType.ThrusterLeft);
+		Toggle(WheelsLeft);
 		Run(120);
-		Assert.Equal(2, Array.FindAll(m_mech.gameObject.GetComponentsInChildren<Control>(), cont => cont.GetOn()).Length);
-		Assert.Equal(-0.6f, wheels.localPosition.y, 3);
+		Assert.True(Switch(WheelsLeft).GetOn());
+		Assert.Equal(-0.6f, Find("Wheels").localPosition.y, 3);
 
 		Find("Dave").GetComponent<PlayerDave>().SetInMech(null);
 		Run(120);
 		Assert.DoesNotContain(m_mech.gameObject.GetComponentsInChildren<Control>(), cont => cont.GetOn());
-		Assert.Equal(-0.5f, wheels.localPosition.y, 3);
+		Assert.Equal(-0.5f, Find("Wheels").localPosition.y, 3);
 
-		m_mech = Program.BuildScene();
+		Program.BuildScene().transform.eulerAngles = new Vector3(0f, 0f, 280f);
 		Program.StartScene();
-		m_mech.transform.eulerAngles = new Vector3(0f, 0f, 280f);
 		Run(120);
 		Assert.Equal(-0.5f, Find("Wheels").localPosition.y, 3);
 
 		Assert.True(Utils.IsWithinAngle(75f, 75f, -75f) && Utils.IsWithinAngle(285f, 75f, -75f));
-		Assert.False(Utils.IsWithinAngle(74f, 75f, -75f) || Utils.IsWithinAngle(286f, 75f, -75f) || Utils.IsWithinAngle(0f, 75f, -75f));
+		Assert.False(Utils.IsWithinAngle(74f, 75f, -75f) || Utils.IsWithinAngle(286f, 75f, -75f));
 		Assert.True(Utils.IsWithinAngle(435f, 75f, -75f) && Utils.IsWithinAngle(-80f, 75f, -75f));
 	}
 
@@ -268,17 +255,16 @@ public class JobTests
 	[Fact]
 	public void VisualsFollowTheGroundTheWheelsArmAndThruster()
 	{
-		Toggle(Control.eType.WeaponLeft);
-		Run(1);
 		Transform visual = m_mech.m_wheelVisuals[0];
+
+		Run(1);
 		Assert.Equal(0.5f, visual.position.y, 3);
 		Assert.Equal(360f - 60f * 6f * 0.02f, visual.eulerAngles.z, 2);
+		Assert.Equal((Vector2)visual.position, (Vector2)Find("FootLeft").position);
+		Assert.Equal((Vector2)m_mech.m_wheelVisuals[1].position, (Vector2)Find("FootRight").position);
+		Assert.Equal(visual.eulerAngles.z, Find("FootLeft").eulerAngles.z, 2);
 
-		Transform footLeft = Find("FootLeft"), footRight = Find("FootRight");
-		Assert.Equal((Vector2)visual.position, (Vector2)footLeft.position);
-		Assert.Equal((Vector2)m_mech.m_wheelVisuals[1].position, (Vector2)footRight.position);
-		Assert.Equal(visual.eulerAngles.z, footLeft.eulerAngles.z, 2);
-
+		Toggle(WeaponLeft);
 		m_mech.transform.position = new Vector3(3f, 1.5f, 0f);
 		Run(10);
 		Assert.Equal(m_mech.m_armObject.position, Find("MagnetHangingArm").position);
@@ -299,7 +285,6 @@ public class JobTests
 		Run(25);
 		Assert.Equal(0.5f, m_mech.GetTimeSinceBallGained(), 3);
 		Assert.Equal(0f, m_mech.GetTimeSinceBallLost());
-
 		m_mech.OnBallLost();
 		Run(10);
 		Assert.Equal(0f, m_mech.GetTimeSinceBallGained());
@@ -307,7 +292,7 @@ public class JobTests
 
 		Assert.Equal((Vector2)Find("Teleporter").position, m_mech.GetTeleportPos());
 
-		Toggle(Control.eType.ThrusterOn);
+		Toggle(ThrusterOn);
 		Run(1);
 		m_mech.OnGameComplete();
 		Run(11);

@@ -10,16 +10,15 @@ namespace UnityEngine
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+		public static Vector2 zero => new Vector2(0f, 0f);
+		public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
+		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
+		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
-		/// <summary>The unsigned angle in degrees between the two vectors.</summary>
 		public static float Angle(Vector2 from, Vector2 to)
 		{
 			float length = from.magnitude * to.magnitude;
@@ -33,29 +32,28 @@ namespace UnityEngine
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
-		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
-		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-		public Vector3 normalized { get { float length = magnitude; return length == 0f ? zero : this * (1f / length); } }
+		public static Vector3 up => new Vector3(0f, 1f, 0f);
+		public static Vector3 down => new Vector3(0f, -1f, 0f);
+		public static Vector3 right => new Vector3(1f, 0f, 0f);
+		public static Vector3 back => new Vector3(0f, 0f, -1f);
+		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+		public Vector3 normalized { get { float length = magnitude; return length == 0f ? this : this * (1f / length); } }
 
-		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
-		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 	}
 
 	public struct Quaternion
 	{
 		private N.Quaternion m_q;
 
-		private Quaternion(N.Quaternion q) { m_q = q; }
+		private Quaternion(N.Quaternion q) => m_q = q;
 
-		public static Quaternion identity { get { return new Quaternion(N.Quaternion.Identity); } }
+		public static Quaternion identity => new Quaternion(N.Quaternion.Identity);
 
-		/// <summary>Turns about z first, then x, then y.</summary>
+		// Turns about z first, then x, then y.
 		public static Quaternion Euler(float x, float y, float z)
 		{
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, new Vector3(0f, 0f, 1f));
@@ -66,9 +64,9 @@ namespace UnityEngine
 			return new Quaternion(N.Quaternion.CreateFromAxisAngle(N.Vector3.Normalize(new N.Vector3(axis.x, axis.y, axis.z)), angle * Mathf.PI / 180f));
 		}
 
-		internal static Quaternion Inverse(Quaternion rotation) { return new Quaternion(N.Quaternion.Inverse(rotation.m_q)); }
+		internal static Quaternion Inverse(Quaternion rotation) => new Quaternion(N.Quaternion.Inverse(rotation.m_q));
 
-		/// <summary>The angles that Euler takes, each in degrees 0..360.</summary>
+		// The angles that Euler takes, in degrees 0..360.
 		public Vector3 eulerAngles
 		{
 			get
@@ -78,9 +76,9 @@ namespace UnityEngine
 			}
 		}
 
-		private static float Degrees(double radians) { return Mathf.Repeat((float)(radians * 180.0 / Math.PI), 360f); }
+		private static float Degrees(double radians) => Mathf.Repeat((float)(radians * 180.0 / Math.PI), 360f);
 
-		public static Quaternion operator *(Quaternion a, Quaternion b) { return new Quaternion(a.m_q * b.m_q); }
+		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(a.m_q * b.m_q);
 
 		public static Vector3 operator *(Quaternion rotation, Vector3 v)
 		{
@@ -93,11 +91,11 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 
-		public static float Clamp01(float value) { return Math.Clamp(value, 0f, 1f); }
-		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
-		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-		public static float Abs(float f) { return Math.Abs(f); }
-		public static float Repeat(float t, float length) { return Math.Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
+		public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
+		public static float Sign(float f) => f >= 0f ? 1f : -1f;
+		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
+		public static float Abs(float f) => Math.Abs(f);
+		public static float Repeat(float t, float length) => Math.Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
 	}
 
 	public struct Keyframe
@@ -107,20 +105,15 @@ namespace UnityEngine
 		public Keyframe(float time, float value) { this.time = time; this.value = value; }
 	}
 
-	/// <summary>Interpolates linearly between its keys and holds the end values outside them.</summary>
+	// Linear between its keys, holding the end values outside them.
 	public class AnimationCurve
 	{
 		private Keyframe[] m_keys;
 
-		public AnimationCurve(params Keyframe[] keys) { m_keys = keys; }
+		public AnimationCurve(params Keyframe[] keys) => m_keys = keys;
 
 		public float Evaluate(float time)
 		{
-			if (m_keys.Length == 0)
-			{
-				return 0f;
-			}
-
 			if (time <= m_keys[0].time)
 			{
 				return m_keys[0].value;

@@ -34,17 +34,16 @@ namespace UnityEngine
 			}
 		}
 
-		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rotation) { transform.rotation = rotation; }
+		public void MovePosition(Vector3 position) => transform.position = position;
+		public void MoveRotation(Quaternion rotation) => transform.rotation = rotation;
 	}
 
-	/// <summary>Plain fields: rpm is what the scene sets.</summary>
 	public class WheelCollider : Component
 	{
 		public float motorTorque, brakeTorque, rpm, radius, suspensionDistance;
 	}
 
-	/// <summary>An axis-aligned box around its transform's position plus center.</summary>
+	// Axis-aligned, around its transform's position plus center.
 	public class BoxCollider : Component
 	{
 		public Vector3 center, size;
@@ -57,7 +56,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		/// <summary>The nearest hit within maxDistance on the boxes of objects whose layer is in the mask.</summary>
+		// The nearest hit within maxDistance on the boxes of objects whose layer is in the mask.
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask)
 		{
 			hit = new RaycastHit();
@@ -85,7 +84,7 @@ namespace UnityEngine
 			return nearest <= maxDistance;
 		}
 
-		/// <summary>Narrows near..far to where the ray lies between the box's two faces on one axis.</summary>
+		// Narrows near..far to where the ray lies between the box's two faces on one axis.
 		private static bool Slab(float origin, float dir, float center, float size, ref float near, ref float far)
 		{
 			float low = center - size / 2f - origin, high = center + size / 2f - origin;
@@ -99,7 +98,6 @@ namespace UnityEngine
 			return near <= far;
 		}
 
-		/// <summary>The physics step: moves each body by its velocity.</summary>
 		public static void Simulate(float step)
 		{
 			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
@@ -113,7 +111,7 @@ namespace UnityEngine
 	{
 		private static Dictionary<string, int> s_layers = new Dictionary<string, int>();
 
-		/// <summary>A name not yet known takes the next free user layer, from 8 on.</summary>
+		// A name not yet known takes the next free user layer, from 8 on.
 		public static int NameToLayer(string name)
 		{
 			if (!s_layers.TryGetValue(name, out int layer))

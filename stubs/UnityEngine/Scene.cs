@@ -12,9 +12,9 @@ namespace UnityEngine
 
 		public string name;
 
-		public static implicit operator bool(Object obj) { return obj != null; }
+		public static implicit operator bool(Object obj) => obj != null;
 
-		/// <summary>Every object of the scene of type T: game objects and their components.</summary>
+		// Game objects and components alike.
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			List<T> found = new List<T>();
@@ -32,8 +32,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		/// <summary>There are no scene files here: every level loaded is empty, all earlier objects forgotten.</summary>
-		public static void LoadLevel(string name) { Object.s_scene.Clear(); }
+		// There are no scene files: every level loaded is empty.
+		public static void LoadLevel(string name) => Object.s_scene.Clear();
 	}
 
 	public class GameObject : Object
@@ -51,11 +51,11 @@ namespace UnityEngine
 			s_scene.Add(this);
 		}
 
-		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 
-		public void SetActive(bool value) { activeSelf = value; }
+		public void SetActive(bool value) => activeSelf = value;
 
-		public static GameObject Find(string name) { return s_scene.Find(obj => obj.name == name); }
+		public static GameObject Find(string name) => s_scene.Find(obj => obj.name == name);
 
 		public T AddComponent<T>() where T : Component, new()
 		{
@@ -84,7 +84,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		/// <summary>The components of type T on this object and all its descendants.</summary>
 		public T[] GetComponentsInChildren<T>() where T : Component
 		{
 			List<T> found = new List<T>(GetComponents<T>());
@@ -95,7 +94,7 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		/// <summary>Calls the method of that name, public or private, on each component that has one.</summary>
+		// Calls the method, public or private, on each component that has one.
 		public void SendMessage(string methodName)
 		{
 			foreach (Component component in m_components.ToArray())
@@ -109,7 +108,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject { get; internal set; }
-		public Transform transform { get { return gameObject.transform; } }
+		public Transform transform => gameObject.transform;
 
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
 	}
@@ -118,7 +117,7 @@ namespace UnityEngine
 	{
 	}
 
-	/// <summary>Holds its place relative to its parent; position and rotation are in the world.</summary>
+	// Holds its place relative to its parent; position and rotation are the world's.
 	public class Transform : Component
 	{
 		internal List<Transform> m_children = new List<Transform>();
@@ -160,12 +159,12 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value.x, value.y, value.z); }
 		}
 
-		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } }
+		public Vector3 localEulerAngles => m_localRotation.eulerAngles;
 
-		public Transform FindChild(string name) { return m_children.Find(child => child.gameObject.name == name); }
+		public Transform FindChild(string name) => m_children.Find(child => child.gameObject.name == name);
 
-		/// <summary>Turns by angle degrees about the world axis through this transform's own position.</summary>
-		public void RotateAround(Vector3 axis, float angle) { rotation = Quaternion.AngleAxis(angle, axis) * rotation; }
+		// About the world axis through this transform's own position.
+		public void RotateAround(Vector3 axis, float angle) => rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 	}
 
 	public class Camera : Component
@@ -180,7 +179,6 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Set by the host's frame loop.</summary>
 	public static class Time
 	{
 		public static float deltaTime = 0.02f;
@@ -198,14 +196,13 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static void Log(object message) { Console.WriteLine(message); }
+		public static void Log(object message) => Console.WriteLine(message);
 	}
 
 	public class AudioClip : Object
 	{
 	}
 
-	/// <summary>Keeps its state only: it makes no sound.</summary>
 	public class AudioSource : Component
 	{
 		public AudioClip clip;
@@ -213,7 +210,7 @@ namespace UnityEngine
 		public bool loop;
 		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() => isPlaying = true;
+		public void Stop() => isPlaying = false;
 	}
 }
