@@ -592,6 +592,7 @@ public class Mech : MonoBehaviour
 				// curve see speed along the requested direction, so torque can fall off near top
 				// speed.
 				wheel.motorTorque = moveSpeed * m_wheelTorqueCurve.Evaluate(moveSpeed * (wheel.rpm / 60.0f * 2.0f * Mathf.PI * wheel.radius));
+				wheel.brakeTorque = 0f;
 			}
 		}
 		else

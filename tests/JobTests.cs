@@ -126,6 +126,7 @@ public class JobTests
 		Toggle(WheelsRight);
 		Run(1);
 		Assert.Equal(-m_mech.m_wheelTorqueCurve.Evaluate(-surfaceSpeed), wheel.motorTorque);
+		Assert.Equal(0f, wheel.brakeTorque);
 
 		Toggle(WheelsLeft);
 		Toggle(ThrusterOn);
