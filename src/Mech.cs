@@ -304,7 +304,7 @@ public class Mech : MonoBehaviour
 		}
 
 		// Other Objects
-		foreach (Control cont in base.gameObject.GetComponentsInChildren<Control>())
+		foreach (Control cont in gameObject.GetComponentsInChildren<Control>())
 		{
 			// Force shutdown?
 			if(m_noPlayersInsideTimer >= m_noPlayersShutdownTime)
