@@ -488,20 +488,20 @@ public class Mech : MonoBehaviour
 
 		// Thruster Direction
 
-		float angle2			= m_thrusterObject.rotation.eulerAngles.z;
+		float thrusterAngle		= m_thrusterObject.rotation.eulerAngles.z;
 
-		if (angle2 > 0 && angle2 < 180)
+		if (thrusterAngle > 0 && thrusterAngle < 180)
 		{
 			// Angles between 0 and 180 are mapped to -1..1 around 90, shaped by the power, and
 			// mapped back. For example, 135 gives 0.5, squared with power 2 gives 0.25, and
 			// becomes 112.5, pulling the jet toward vertical. Sign is reapplied because Pow of a
 			// negative base with a fractional power gives NaN.
-			angle2 			= (angle2 - 90f) / 90f;
-			angle2 			= Mathf.Sign(angle2) * Mathf.Pow(Mathf.Abs(angle2), m_thrusterAngleShapePower);
-			angle2 			= angle2 * 90f + 90f;
+			thrusterAngle 		= (thrusterAngle - 90f) / 90f;
+			thrusterAngle 		= Mathf.Sign(thrusterAngle) * Mathf.Pow(Mathf.Abs(thrusterAngle), m_thrusterAngleShapePower);
+			thrusterAngle 		= thrusterAngle * 90f + 90f;
 		}
 
-		Vector3 dir = Quaternion.Euler(0, 0, angle2) * Vector3.right;
+		Vector3 dir = Quaternion.Euler(0, 0, thrusterAngle) * Vector3.right;
 
 		// MOVE THRUSTER POWER UP OR SHUT DOWN
 		if(m_thrusterIsOn)
