@@ -674,7 +674,7 @@ public class Mech : MonoBehaviour
 			// least two entries when the feet are set.
 			m_legFootLeft.transform.RotateAround(Vector3.back, m_wheels[0].rpm * 6.0f * Time.fixedDeltaTime);
 
-			Vector3 pinBackOffset = new Vector3(0.0f, 0.0f, 0.0f);
+			Vector3 pinBackOffset = Vector3.zero;
 			m_legFootLeft.transform.position = new Vector3(m_wheelVisuals[0].position.x, m_wheelVisuals[0].position.y, m_legFootLeft.transform.position.z) + pinBackOffset;
 		}
 
@@ -682,7 +682,7 @@ public class Mech : MonoBehaviour
 		{
 			m_legFootRight.transform.RotateAround(Vector3.back, m_wheels[1].rpm * 6.0f * Time.fixedDeltaTime);
 
-			Vector3 pinBackOffset = new Vector3(0.0f, 0.0f, 0.0f);
+			Vector3 pinBackOffset = Vector3.zero;
 			m_legFootRight.transform.position = new Vector3(m_wheelVisuals[1].position.x, m_wheelVisuals[1].position.y, m_legFootRight.transform.position.z) + pinBackOffset;
 
 		}
