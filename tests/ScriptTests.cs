@@ -12,15 +12,15 @@ using static Control.eType;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test a job of the scripts, run in the example's scene and frame loop.
+/// Tests of the scripts, run in the example's scene and frame loop.
 /// </summary>
-public class JobTests
+public class ScriptTests
 {
 	private Mech			m_mech		= Program.BuildScene();
 	private StringWriter	m_said		= new StringWriter();		// What Debug.Log wrote.
 
 	//---------------------------------------------------------------
-	public JobTests()
+	public ScriptTests()
 	{
 		Console.SetOut(m_said);
 		Program.StartScene();
